@@ -741,7 +741,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
                 }
                 else
                 {
-                    BaseNative.Base_OpenExternalUrl(0, "", null);
+                    BaseNative.Base_OpenExternalUrl(0, url, null);
                 }
             }
             catch (Exception ex)
