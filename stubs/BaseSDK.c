@@ -261,10 +261,10 @@ static uint64_t NowMillisec(void)
     return (uint64_t)now.tv_sec * 1000 + (uint64_t)now.tv_nsec / 1000000;
 }
 
-static void PushResult(void (*callback)(void), uint32_t methodCode, uint32_t resultCode, uint64_t callerIdentifier)
+void StubQueue_PushResult(void (*callback)(CallbackResultNative), ResultNative result, uint64_t callerIdentifier)
 {
     CallbackPayload none = { 0 };
-    StubQueue_Push(CALLBACK_RESULT, callback, MakeResult(methodCode, resultCode), callerIdentifier, none, NULL);
+    StubQueue_Push(CALLBACK_RESULT, (void (*)(void))callback, result, callerIdentifier, none, NULL);
 }
 
 static char16_t *MakeAccessToken(void)
@@ -351,7 +351,7 @@ void Base_InitializeSharp(uint64_t callerIdentifier, const InitializeParamNative
         sessionId = StubU16_Join(NULL, session);
         language = 0;
     }
-    PushResult((void (*)(void))onFinished, METHOD_INITIALIZE, resultCode, callerIdentifier);
+    StubQueue_PushResult(onFinished, MakeResult(METHOD_INITIALIZE, resultCode), callerIdentifier);
 }
 
 ResultNative Base_UnInitialize(void)
@@ -558,7 +558,7 @@ void Base_OpenExternalUrlSharp(uint64_t callerIdentifier, const char16_t *url, v
         putchar('\n');
         fflush(stdout);
     }
-    PushResult((void (*)(void))onFinished, METHOD_OPEN_EXTERNAL_URL, resultCode, callerIdentifier);
+    StubQueue_PushResult(onFinished, MakeResult(METHOD_OPEN_EXTERNAL_URL, resultCode), callerIdentifier);
 }
 
 ResultNative Base_GetVersion(char16_t *buffer, uint32_t size)

@@ -85,6 +85,8 @@ typedef union
  */
 void StubQueue_Push(CallbackKind kind, void (*callback)(void), ResultNative result, uint64_t callerIdentifier,
     CallbackPayload payload, char16_t *owned);
+/* Queues a callback of the form (CallbackResultNative). */
+void StubQueue_PushResult(void (*callback)(CallbackResultNative), ResultNative result, uint64_t callerIdentifier);
 bool StubBase_IsInitialized(void);
 
 /* UTF-16 helpers, exported by BaseSDK. */
