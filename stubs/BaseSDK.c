@@ -128,7 +128,7 @@ static ResultNative MakeResult(uint32_t methodCode, uint32_t resultCode)
     return result;
 }
 
-size_t StubU16_Length(const char16_t *text)
+static size_t U16Length(const char16_t *text)
 {
     size_t length = 0;
     while (text[length] != 0)
@@ -145,7 +145,7 @@ bool StubU16_IsEmpty(const char16_t *text)
 
 char16_t *StubU16_Join(const char16_t *prefix, const char *suffix)
 {
-    size_t prefixLength = prefix == NULL ? 0 : StubU16_Length(prefix);
+    size_t prefixLength = prefix == NULL ? 0 : U16Length(prefix);
     size_t suffixLength = strlen(suffix);
     char16_t *joined = malloc((prefixLength + suffixLength + 1) * sizeof(char16_t));
     if (prefixLength > 0)
@@ -161,7 +161,7 @@ char16_t *StubU16_Join(const char16_t *prefix, const char *suffix)
 
 bool StubU16_CopyOut(const char16_t *text, char16_t *buffer, uint32_t size)
 {
-    size_t length = StubU16_Length(text);
+    size_t length = U16Length(text);
     if (buffer == NULL || length >= size)
     {
         if (buffer != NULL && size > 0)

@@ -90,7 +90,6 @@ void StubQueue_PushResult(void (*callback)(CallbackResultNative), ResultNative r
 bool StubBase_IsInitialized(void);
 
 /* UTF-16 helpers, exported by BaseSDK. */
-size_t StubU16_Length(const char16_t *text);
 bool StubU16_IsEmpty(const char16_t *text);
 /* A new UTF-16 string: prefix (may be NULL) followed by the ASCII suffix; free it with free(). */
 char16_t *StubU16_Join(const char16_t *prefix, const char *suffix);
