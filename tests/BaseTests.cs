@@ -328,6 +328,24 @@ public class BaseTests : IDisposable
     }
 
     [Fact]
+    public void CallbacksSurviveAGarbageCollectionBeforeRunCallback()
+    {
+        Base.CallbackResult? initialized = null;
+        int notices = 0;
+        Base.Base_Initialize(StubPlatform.InitParam(), result => initialized = result);
+        Base.Base_ShutdownNotification((result, notice) => notices++);
+
+        StubPlatform.CollectGarbage();
+        Base.Base_RunCallback();
+        StubPlatform.Stub_NotifyShutdown(5, "closing soon", 30);
+        StubPlatform.CollectGarbage();
+        Base.Base_RunCallback();
+
+        Assert.Equal(Success, initialized.Value.result.resultCode);
+        Assert.Equal(1, notices);
+    }
+
+    [Fact]
     public void InitializeRejectsMissingParametersAndASecondCall()
     {
         Base.CaldafenPCInitializeParam noKey = StubPlatform.InitParam();

@@ -49,6 +49,16 @@ internal static class StubPlatform
     }
 
     /// <summary>
+    /// Full collections, as a game's runtime may run between a call and the next Base_RunCallback.
+    /// </summary>
+    public static void CollectGarbage()
+    {
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+    }
+
+    /// <summary>
     /// Runs action with the process's standard output (where native code prints) sent to a file,
     /// and returns what was printed.
     /// </summary>

@@ -178,6 +178,19 @@ public class ViewTests : IDisposable
     }
 
     [Fact]
+    public void PopupCallbackSurvivesAGarbageCollectionBeforeRunCallback()
+    {
+        InitializeBoth();
+        Base.CallbackResult? outcome = null;
+
+        View.View_NewsPopup(Base.WebViewMode.INTERNAL, result => outcome = result);
+        StubPlatform.CollectGarbage();
+        Base.Base_RunCallback();
+
+        Assert.Equal(Success, outcome.Value.result.resultCode);
+    }
+
+    [Fact]
     public void InvalidParametersAreRejected()
     {
         InitializeBoth();

@@ -318,7 +318,7 @@ namespace Caldafen.PCSDK
                 if (onFinished != null)
                 {
                     BaseNative.OnRestartAppIfNecessaryAsyncFinishedWrapper wrapper = new BaseNative.OnRestartAppIfNecessaryAsyncFinishedWrapper(onFinished);
-                    BaseNative.Base_RestartAppIfNecessaryAsync(wrapper.CallerIdentifier, ref nativeParam, waitTimeMillisec, BaseNative.OnRestartAppIfNecessaryAsyncFinishedNativeImpl);
+                    BaseNative.Base_RestartAppIfNecessaryAsync(wrapper.CallerIdentifier, ref nativeParam, waitTimeMillisec, BaseNative.OnRestartAppIfNecessaryAsyncFinishedNativeDelegate);
                 }
                 else
                 {
@@ -351,7 +351,7 @@ namespace Caldafen.PCSDK
                 if (onFinished != null)
                 {
                     BaseNative.OnInitializeFinishedWrapper wrapper = new BaseNative.OnInitializeFinishedWrapper(onFinished);
-                    BaseNative.Base_Initialize(wrapper.CallerIdentifier, ref nativeParam, BaseNative.OnInitializeFinishedNativeImpl);
+                    BaseNative.Base_Initialize(wrapper.CallerIdentifier, ref nativeParam, BaseNative.OnInitializeFinishedNativeDelegate);
                 }
                 else
                 {
@@ -454,7 +454,7 @@ namespace Caldafen.PCSDK
 
                     BaseNative.OnRenewTokenFinishedWrapper wrapper = new BaseNative.OnRenewTokenFinishedWrapper(onFinished);
                     // native 에서 콜백이 여러번 호출될수 있으니 해당 콜백의 wrapper는 dispose하지 않는다
-                    BaseNative.Base_AccessTokenRenewed(wrapper.CallerIdentifier, BaseNative.OnRenewTokenFinishedNativeImpl_NotDispose);
+                    BaseNative.Base_AccessTokenRenewed(wrapper.CallerIdentifier, BaseNative.OnRenewTokenFinishedNativeDelegate);
                 }
                 else
                 {
@@ -482,7 +482,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             callbackContainer.RemoveByType<OnRenewTokenFinished>();
 
             BaseNative.OnRenewTokenFinishedWrapper wrapper = new BaseNative.OnRenewTokenFinishedWrapper(onFinished);
-            BaseNative.Base_AccessTokenRenewed(wrapper.CallerIdentifier, BaseNative.OnRenewTokenFinishedNativeImpl_NotDispose);
+            BaseNative.Base_AccessTokenRenewed(wrapper.CallerIdentifier, BaseNative.OnRenewTokenFinishedNativeDelegate);
         }
         else
         {
@@ -586,7 +586,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
 
                     BaseNative.OnOverImmersionFinishedWrapper wrapper = new BaseNative.OnOverImmersionFinishedWrapper(onFinished);
                     // native 에서 콜백이 여러번 호출될수 있으니 해당 콜백의 wrapper는 dispose하지 않는다
-                    BaseNative.Base_OverImmersionNotification(wrapper.CallerIdentifier, BaseNative.OnOverImmersionFinishedNativeImpl_NotDispose);
+                    BaseNative.Base_OverImmersionNotification(wrapper.CallerIdentifier, BaseNative.OnOverImmersionFinishedNativeDelegate);
                 }
                 else
                 {
@@ -615,7 +615,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
 
                     BaseNative.OnOverImmersionFinishedWrapper wrapper = new BaseNative.OnOverImmersionFinishedWrapper(onFinished);
                     // native 에서 콜백이 여러번 호출될수 있으니 해당 콜백의 wrapper는 dispose하지 않는다
-                    BaseNative.Base_OverImmersionNotification(wrapper.CallerIdentifier, BaseNative.OnOverImmersionFinishedNativeImpl_NotDispose);
+                    BaseNative.Base_OverImmersionNotification(wrapper.CallerIdentifier, BaseNative.OnOverImmersionFinishedNativeDelegate);
                 }
                 else
                 {
@@ -644,7 +644,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
 
                     BaseNative.OnShutdownFinishedWrapper wrapper = new BaseNative.OnShutdownFinishedWrapper(onFinished);
                     // native 에서 콜백이 여러번 호출될수 있으니 해당 콜백의 wrapper는 dispose하지 않는다
-                    BaseNative.Base_ShutdownNotification(wrapper.CallerIdentifier, BaseNative.OnShutdownFinishedNativeImpl_NotDispose);
+                    BaseNative.Base_ShutdownNotification(wrapper.CallerIdentifier, BaseNative.OnShutdownFinishedNativeDelegate);
                 }
                 else
                 {
@@ -672,7 +672,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
 
                     BaseNative.OnShutdownFinishedWrapper wrapper = new BaseNative.OnShutdownFinishedWrapper(onFinished);
                     // native 에서 콜백이 여러번 호출될수 있으니 해당 콜백의 wrapper는 dispose하지 않는다
-                    BaseNative.Base_ShutdownNotification(wrapper.CallerIdentifier, BaseNative.OnShutdownFinishedNativeImpl_NotDispose);
+                    BaseNative.Base_ShutdownNotification(wrapper.CallerIdentifier, BaseNative.OnShutdownFinishedNativeDelegate);
                 }
                 else
                 {
@@ -737,7 +737,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
                 if (onFinished != null)
                 {
                     BaseNative.OnOpenExternalUrlFinishedWrapper wrapper = new BaseNative.OnOpenExternalUrlFinishedWrapper(onFinished);
-                    BaseNative.Base_OpenExternalUrl(wrapper.CallerIdentifier, url, BaseNative.OnOpenExternalUrlFinishedNativeImpl);
+                    BaseNative.Base_OpenExternalUrl(wrapper.CallerIdentifier, url, BaseNative.OnOpenExternalUrlFinishedNativeDelegate);
                 }
                 else
                 {

@@ -50,6 +50,13 @@ namespace Caldafen.PCSDK
             }
         }
 
+        /// <summary>
+        /// The delegate handed to native code. The static field keeps it reachable until the native
+        /// side calls it; a method group passed at the call would make a new delegate that nothing
+        /// holds once the call returns.
+        /// </summary>
+        internal static readonly OnRestartAppIfNecessaryAsyncFinishedNative OnRestartAppIfNecessaryAsyncFinishedNativeDelegate = OnRestartAppIfNecessaryAsyncFinishedNativeImpl;
+
         internal class OnRestartAppIfNecessaryAsyncFinishedWrapper : ICallbackWrapper<Base.OnRestartAppIfNecessaryAsyncFinished>
         {
             public OnRestartAppIfNecessaryAsyncFinishedWrapper(Base.OnRestartAppIfNecessaryAsyncFinished cb)
@@ -96,6 +103,8 @@ namespace Caldafen.PCSDK
                 wrapper.Dispose();
             }
         }
+
+        internal static readonly OnInitializeFinishedNative OnInitializeFinishedNativeDelegate = OnInitializeFinishedNativeImpl;
 
         internal class OnInitializeFinishedWrapper : ICallbackWrapper<Base.OnInitializeFinished>
         {
@@ -165,6 +174,8 @@ namespace Caldafen.PCSDK
             wrapper?.ManagedCallback?.Invoke(callbackResult, token);
         }
 
+        internal static readonly OnRenewTokenFinishedNative OnRenewTokenFinishedNativeDelegate = OnRenewTokenFinishedNativeImpl_NotDispose;
+
         internal class OnRenewTokenFinishedWrapper : ICallbackWrapper<Base.OnRenewTokenFinished>
         {
             public OnRenewTokenFinishedWrapper(Base.OnRenewTokenFinished cb)
@@ -227,6 +238,8 @@ namespace Caldafen.PCSDK
             wrapper?.ManagedCallback?.Invoke(callbackResult, overImmersion);
         }
 
+        internal static readonly OnOverImmersionFinishedNative OnOverImmersionFinishedNativeDelegate = OnOverImmersionFinishedNativeImpl_NotDispose;
+
         internal class OnOverImmersionFinishedWrapper : ICallbackWrapper<Base.OnOverImmersionFinished>
         {
             public OnOverImmersionFinishedWrapper(Base.OnOverImmersionFinished cb)
@@ -265,6 +278,8 @@ namespace Caldafen.PCSDK
             // first.
             wrapper?.ManagedCallback?.Invoke(callbackResult, shutdown);
         }
+
+        internal static readonly OnShutdownFinishedNative OnShutdownFinishedNativeDelegate = OnShutdownFinishedNativeImpl_NotDispose;
 
         internal class OnShutdownFinishedWrapper : ICallbackWrapper<Base.OnShutdownFinished>
         {
@@ -312,6 +327,8 @@ namespace Caldafen.PCSDK
                 wrapper.Dispose();
             }
         }
+
+        internal static readonly OnOpenExternalUrlFinishedNative OnOpenExternalUrlFinishedNativeDelegate = OnOpenExternalUrlFinishedNativeImpl;
 
         internal class OnOpenExternalUrlFinishedWrapper : ICallbackWrapper<Base.OnOpenExternalUrlFinished>
         {

@@ -57,11 +57,11 @@ namespace Caldafen.PCSDK
                     // result finds this callback again.
                     ViewNative.OnPopupFinishedWrapper callbackObject =
                         new ViewNative.OnPopupFinishedWrapper(onFinished);
-                    // The static OnPopupFinishedNativeImpl is passed rather than the caller's
-                    // delegate. Because it is static, no per-call delegate has to be kept alive
-                    // while the native side holds the pointer.
+                    // ViewNative's static OnPopupFinishedNativeDelegate is passed rather than the
+                    // caller's delegate. The static field keeps it alive while the native side
+                    // holds the pointer.
                     ViewNative.View_AutoPopup(callbackObject.CallerIdentifier, mode,
-                        ViewNative.OnPopupFinishedNativeImpl);
+                        ViewNative.OnPopupFinishedNativeDelegate);
                 }
                 else
                 {
@@ -92,7 +92,7 @@ namespace Caldafen.PCSDK
                     ViewNative.OnPopupFinishedWrapper callbackObject =
                         new ViewNative.OnPopupFinishedWrapper(onFinished);
                     ViewNative.View_ManualPopup(callbackObject.CallerIdentifier, resourceKey, mode,
-                        ViewNative.OnPopupFinishedNativeImpl);
+                        ViewNative.OnPopupFinishedNativeDelegate);
                 }
                 else
                 {
@@ -118,7 +118,7 @@ namespace Caldafen.PCSDK
                     ViewNative.OnPopupFinishedWrapper callbackObject =
                         new ViewNative.OnPopupFinishedWrapper(onFinished);
                     ViewNative.View_NewsPopup(callbackObject.CallerIdentifier, mode,
-                        ViewNative.OnPopupFinishedNativeImpl);
+                        ViewNative.OnPopupFinishedNativeDelegate);
                 }
                 else
                 {
@@ -148,7 +148,7 @@ namespace Caldafen.PCSDK
                     ViewNative.OnPopupFinishedWrapper callbackObject =
                         new ViewNative.OnPopupFinishedWrapper(onFinished);
                     ViewNative.View_CouponPopup(callbackObject.CallerIdentifier, mode,
-                        ViewNative.OnPopupFinishedNativeImpl);
+                        ViewNative.OnPopupFinishedNativeDelegate);
                 }
                 else
                 {
@@ -181,7 +181,7 @@ namespace Caldafen.PCSDK
                     ViewNative.OnSetPopupDisallowedFinishedWrapper callbackObject =
                         new ViewNative.OnSetPopupDisallowedFinishedWrapper(onFinished);
                     ViewNative.View_SetPopupDisallowed(callbackObject.CallerIdentifier, ref popupDisallowedNative,
-                        ViewNative.OnSetPopupDisallowedFinishedNativeImpl);
+                        ViewNative.OnSetPopupDisallowedFinishedNativeDelegate);
                 }
                 else
                 {
@@ -224,7 +224,7 @@ namespace Caldafen.PCSDK
                     ViewNative.OnFetchWebOpenKeyFinishedWrapper callbackObject =
                         new ViewNative.OnFetchWebOpenKeyFinishedWrapper(onFinished);
                     ViewNative.View_FetchWebOpenKey(callbackObject.CallerIdentifier,
-                        ViewNative.OnFetchWebOpenKeyFinishedNativeImpl);
+                        ViewNative.OnFetchWebOpenKeyFinishedNativeDelegate);
                 }
                 else
                 {

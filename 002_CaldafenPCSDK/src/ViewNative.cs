@@ -162,6 +162,12 @@ days={days}]";
             }
         }
 
+        /// <summary>
+        /// The delegates handed to native code live in static fields, so they stay reachable until
+        /// the native side calls them.
+        /// </summary>
+        internal static readonly OnPopupFinishedNative OnPopupFinishedNativeDelegate = OnPopupFinishedNativeImpl;
+
         [BaseCommon.MonoPInvokeCallback(typeof(OnSetPopupDisallowedFinishedNative))]
         internal static void OnSetPopupDisallowedFinishedNativeImpl(BaseNative.CallbackResultNative callbackResultNative)
         {
@@ -176,6 +182,8 @@ days={days}]";
                 callbackWrapper.Dispose();
             }
         }
+
+        internal static readonly OnSetPopupDisallowedFinishedNative OnSetPopupDisallowedFinishedNativeDelegate = OnSetPopupDisallowedFinishedNativeImpl;
 
         [BaseCommon.MonoPInvokeCallback(typeof(OnFetchWebOpenKeyFinishedNative))]
         internal static void OnFetchWebOpenKeyFinishedNativeImpl(BaseNative.CallbackResultNative callbackResultNative,
@@ -196,5 +204,7 @@ days={days}]";
                 callbackWrapper.Dispose();
             }
         }
+
+        internal static readonly OnFetchWebOpenKeyFinishedNative OnFetchWebOpenKeyFinishedNativeDelegate = OnFetchWebOpenKeyFinishedNativeImpl;
     }
 }
