@@ -328,6 +328,41 @@ public class BaseTests : IDisposable
     }
 
     [Fact]
+    public void NoticeHandlersRegisteredOnSeveralThreadsAtOnceAllStayRegistered()
+    {
+        StubPlatform.Initialize();
+        int calls = 0;
+        Action[] registrations =
+        {
+            () => Base.Base_AccessTokenRenewed((result, token) => Interlocked.Increment(ref calls)),
+            () => Base.Base_OverImmersionNotification((result, notice) => Interlocked.Increment(ref calls)),
+            () => Base.Base_ShutdownNotification((result, notice) => Interlocked.Increment(ref calls))
+        };
+        List<Thread> threads = new List<Thread>();
+        Barrier start = new Barrier(registrations.Length);
+        foreach (Action register in registrations)
+        {
+            threads.Add(new Thread(() =>
+            {
+                start.SignalAndWait();
+                for (int i = 0; i < 20000; i++)
+                {
+                    register();
+                }
+            }));
+        }
+
+        threads.ForEach(thread => thread.Start());
+        threads.ForEach(thread => thread.Join());
+        Assert.Equal(0, calls);
+        StubPlatform.Stub_RenewAccessToken(7200);
+        StubPlatform.Stub_NotifyOverImmersion("take a break", 2, 10);
+        StubPlatform.Stub_NotifyShutdown(5, "closing soon", 30);
+        Base.Base_RunCallback();
+        Assert.Equal(3, calls);
+    }
+
+    [Fact]
     public void CallbacksSurviveAGarbageCollectionBeforeRunCallback()
     {
         Base.CallbackResult? initialized = null;

@@ -291,7 +291,9 @@ namespace Caldafen.PCSDK
             try
             {
                 BaseNative.CaldafenPCInitializeParamNative nativeParam = new BaseNative.CaldafenPCInitializeParamNative().ToNativeStruct(initParam);
-                return BaseNative.Base_RestartAppIfNecessary(ref nativeParam);
+                bool restartAppIfNecessary = BaseNative.Base_RestartAppIfNecessary(ref nativeParam);
+                nativeParam.Dispose();
+                return restartAppIfNecessary;
             }
             catch (Exception)
             {

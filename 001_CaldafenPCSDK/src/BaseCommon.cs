@@ -68,7 +68,8 @@ namespace Caldafen.PCSDK
         }
 
         /// <summary>
-        /// Maps caller ids to live wrappers. Nothing here takes a lock.
+        /// Maps caller ids to live wrappers. Every method locks the dictionary, since wrappers are
+        /// built on any thread the game calls from.
         /// </summary>
         internal class CallbackContainer
         {
@@ -78,12 +79,18 @@ namespace Caldafen.PCSDK
             {
                 // Dictionary.Add throws on a duplicate id, which can only happen after the
                 // generator wraps around while an old wrapper is still registered.
-                callbackDict.Add(callbackObject.CallerIdentifier, callbackObject);
+                lock (callbackDict)
+                {
+                    callbackDict.Add(callbackObject.CallerIdentifier, callbackObject);
+                }
             }
 
             public void Remove(ulong id)
             {
-                callbackDict.Remove(id);
+                lock (callbackDict)
+                {
+                    callbackDict.Remove(id);
+                }
             }
 
             /// <summary>
@@ -92,9 +99,12 @@ namespace Caldafen.PCSDK
             /// </summary>
             public ICallbackWrapper<TManagedCallback> Find<TManagedCallback>(ulong callerIdentifier) where TManagedCallback : Delegate
             {
-                if (callbackDict.TryGetValue(callerIdentifier, out ICallbackObject foundCallback))
+                lock (callbackDict)
                 {
-                    return foundCallback as ICallbackWrapper<TManagedCallback>;
+                    if (callbackDict.TryGetValue(callerIdentifier, out ICallbackObject foundCallback))
+                    {
+                        return foundCallback as ICallbackWrapper<TManagedCallback>;
+                    }
                 }
 
                 return null;
@@ -106,11 +116,14 @@ namespace Caldafen.PCSDK
             public ICallbackWrapper<TManagedCallback>[] FindCallbacks<TManagedCallback>() where TManagedCallback : Delegate
             {
                 List<ICallbackWrapper<TManagedCallback>> foundList = new List<ICallbackWrapper<TManagedCallback>>();
-                foreach (ICallbackObject obj in callbackDict.Values)
+                lock (callbackDict)
                 {
-                    if (obj.GetManagedCallbackType() == typeof(TManagedCallback))
+                    foreach (ICallbackObject obj in callbackDict.Values)
                     {
-                        foundList.Add(obj as ICallbackWrapper<TManagedCallback>);
+                        if (obj.GetManagedCallbackType() == typeof(TManagedCallback))
+                        {
+                            foundList.Add(obj as ICallbackWrapper<TManagedCallback>);
+                        }
                     }
                 }
 
@@ -121,21 +134,30 @@ namespace Caldafen.PCSDK
             {
                 // Ids are collected into an array first, so removing from the dictionary does not
                 // break this enumeration.
-                foreach (ICallbackWrapper<TManagedCallback> wrapper in FindCallbacks<TManagedCallback>())
+                lock (callbackDict)
                 {
-                    callbackDict.Remove(wrapper.CallerIdentifier);
+                    foreach (ICallbackWrapper<TManagedCallback> wrapper in FindCallbacks<TManagedCallback>())
+                    {
+                        callbackDict.Remove(wrapper.CallerIdentifier);
+                    }
                 }
             }
 
 
             public void Clear()
             {
-                callbackDict.Clear();
+                lock (callbackDict)
+                {
+                    callbackDict.Clear();
+                }
             }
 
             public int Size()
             {
-                return callbackDict.Count;
+                lock (callbackDict)
+                {
+                    return callbackDict.Count;
+                }
             }
         }
 
@@ -187,11 +209,11 @@ namespace Caldafen.PCSDK
 
             /// <summary>
             /// Uses the delegate's runtime type, which is what FindCallbacks and RemoveByType
-            /// compare against.
+            /// compare against. Null while another thread is still constructing the wrapper.
             /// </summary>
             public override Type GetManagedCallbackType()
             {
-                return ManagedCallback.GetType();
+                return ManagedCallback?.GetType();
             }
         }
 
