@@ -334,7 +334,7 @@ namespace Caldafen.PCSDK
             catch (Exception ex)
             {
                 // Method code is the async one so the result names the entry point that failed.
-                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.RESTART_APP_IF_NECESSARY_ASYNC), ex.Message), false);
+                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.RESTART_APP_IF_NECESSARY_ASYNC), ex.Message), false);
             }
         }
 
@@ -364,7 +364,7 @@ namespace Caldafen.PCSDK
             }
             catch (Exception ex)
             {
-                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.INITIALIZE), ex.Message));
+                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.INITIALIZE), ex.Message));
             }
         }
 
@@ -387,7 +387,7 @@ namespace Caldafen.PCSDK
             }
             catch (Exception ex)
             {
-                return BaseUtil.CreateManagedException("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.UNINITIALIZE), ex.Message);
+                return BaseUtil.CreateManagedException(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.UNINITIALIZE), ex.Message);
             }
         }
 
@@ -436,7 +436,7 @@ namespace Caldafen.PCSDK
             }
             catch (Exception ex)
             {
-                return BaseUtil.CreateManagedException("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.GET_ACCESS_TOKEN), ex.Message);
+                return BaseUtil.CreateManagedException(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.GET_ACCESS_TOKEN), ex.Message);
             }
         }
 
@@ -466,7 +466,7 @@ namespace Caldafen.PCSDK
             catch (Exception ex)
             {
                 // On failure the token argument is default: null accessToken, expireIn 0.
-                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.ACCESS_TOKEN_RENEWED), ex.Message), default);
+                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.ACCESS_TOKEN_RENEWED), ex.Message), default);
             }
         }
 
@@ -493,7 +493,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
     }
     catch (Exception ex)
     {
-        onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.ACCESS_TOKEN_RENEWED), ex.Message), default);
+        onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.ACCESS_TOKEN_RENEWED), ex.Message), default);
     }
 }
 
@@ -514,7 +514,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                return BaseUtil.CreateManagedException("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.GET_USER), ex.Message);
+                return BaseUtil.CreateManagedException(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.GET_USER), ex.Message);
             }
         }
 
@@ -534,7 +534,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                return BaseUtil.CreateManagedException("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.GET_GDS), ex.Message);
+                return BaseUtil.CreateManagedException(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.GET_GDS), ex.Message);
             }
         }
 
@@ -554,7 +554,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                return BaseUtil.CreateManagedException("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.GET_SIGNIN), ex.Message);
+                return BaseUtil.CreateManagedException(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.GET_SIGNIN), ex.Message);
             }
         }
 
@@ -569,7 +569,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                return BaseUtil.CreateManagedException("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.SET_LANGUAGE), ex.Message);
+                return BaseUtil.CreateManagedException(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.SET_LANGUAGE), ex.Message);
             }
         }
 
@@ -597,7 +597,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult("BaseSDK_NET",
+                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName,
                                      Convert.ToUInt32(BaseSDKMethod.OVER_IMMERSION_NOTIFICATION), ex.Message),
                                      default);
             }
@@ -626,7 +626,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult("BaseSDK_NET",
+                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName,
                                      Convert.ToUInt32(BaseSDKMethod.OVER_IMMERSION_NOTIFICATION), ex.Message),
                                      default);
             }
@@ -655,7 +655,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult("BaseSDK_NET",
+                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName,
                                      Convert.ToUInt32(BaseSDKMethod.SHUTDOWN_NOTIFICATION), ex.Message), default);
             }
         }
@@ -683,7 +683,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult("BaseSDK_NET",
+                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName,
                                      Convert.ToUInt32(BaseSDKMethod.SHUTDOWN_NOTIFICATION), ex.Message), default);
             }
         }
@@ -704,7 +704,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                return BaseUtil.CreateManagedException("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.GET_TRACE_HINT), ex.Message);
+                return BaseUtil.CreateManagedException(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.GET_TRACE_HINT), ex.Message);
             }
         }
 
@@ -724,7 +724,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                return BaseUtil.CreateManagedException("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.SET_GAME_PROFILE), ex.Message);
+                return BaseUtil.CreateManagedException(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.SET_GAME_PROFILE), ex.Message);
             }
         }
 
@@ -748,7 +748,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult("BaseSDK_NET",
+                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName,
                                      Convert.ToUInt32(BaseSDKMethod.OPEN_EXTERNAL_URL), ex.Message));
             }
         }
@@ -766,7 +766,7 @@ public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
             }
             catch (Exception ex)
             {
-                return BaseUtil.CreateManagedException("BaseSDK_NET", Convert.ToUInt32(BaseSDKMethod.GET_VERSION), ex.Message);
+                return BaseUtil.CreateManagedException(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.GET_VERSION), ex.Message);
             }
         }
     }

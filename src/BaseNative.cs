@@ -17,7 +17,7 @@ namespace Caldafen.PCSDK
         /// Cdecl must match the native export. A mismatch corrupts the stack on 32-bit builds when
         /// the callback returns.
         /// </summary>
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [UnmanagedFunctionPointer(BaseConstant.NativeCallbackCallingConvention, CharSet = CharSet.Unicode)]
         internal delegate void OnRestartAppIfNecessaryAsyncFinishedNative([MarshalAs(UnmanagedType.Struct)] CallbackResultNative callbackResultNative, [MarshalAs(UnmanagedType.I1)] bool restartAppIfNecessary);
 
         /// <summary>
@@ -69,21 +69,21 @@ namespace Caldafen.PCSDK
         /// The delegate passed as onFinished must stay reachable until the native side calls it. If
         /// the garbage collector frees it first, the native call lands on a dead thunk.
         /// </summary>
-        [DllImport("BaseSDK", EntryPoint = "Base_RestartAppIfNecessaryAsyncSharp", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, EntryPoint = "Base_RestartAppIfNecessaryAsyncSharp", CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern void Base_RestartAppIfNecessaryAsync(
             [MarshalAs(UnmanagedType.U8)]ulong callerIdentifier,
             [MarshalAs(UnmanagedType.Struct)]ref CaldafenPCInitializeParamNative initParam,
             [MarshalAs(UnmanagedType.U4)]uint waitTimeMillisec,
             [MarshalAs(UnmanagedType.FunctionPtr)] OnRestartAppIfNecessaryAsyncFinishedNative onFinished);
 
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool Base_RestartAppIfNecessary(
             [MarshalAs(UnmanagedType.Struct)]ref CaldafenPCInitializeParamNative initParam);
         #endregion
 
         #region Initialize
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [UnmanagedFunctionPointer(BaseConstant.NativeCallbackCallingConvention, CharSet = CharSet.Unicode)]
         internal delegate void OnInitializeFinishedNative([MarshalAs(UnmanagedType.Struct)] CallbackResultNative callbackResultNative);
 
         [MonoPInvokeCallback(typeof(OnInitializeFinishedNative))]
@@ -114,7 +114,7 @@ namespace Caldafen.PCSDK
             }
         }
 
-        [DllImport("BaseSDK", EntryPoint = "Base_InitializeSharp", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, EntryPoint = "Base_InitializeSharp", CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern void Base_Initialize(
             [MarshalAs(UnmanagedType.U8)]ulong callerIdentifier,
             [MarshalAs(UnmanagedType.Struct)]ref CaldafenPCInitializeParamNative initParam,
@@ -122,7 +122,7 @@ namespace Caldafen.PCSDK
         #endregion
 
         #region UnInitialize
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern ResultNative Base_UnInitialize();
         #endregion
 
@@ -131,10 +131,10 @@ namespace Caldafen.PCSDK
         /// Async results in this file arrive only when the native side pumps its queue, so the game
         /// must call this regularly, typically once per frame.
         /// </summary>
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern void Base_RunCallback();
 
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern void Base_RunCallbackWithTimeout(
             [MarshalAs(UnmanagedType.U4)]uint timeoutMillisec);
         #endregion
@@ -144,12 +144,12 @@ namespace Caldafen.PCSDK
         /// The caller provides a buffer of size bytes and the native side writes the token into it;
         /// a size too small for the token is reported through the returned ResultNative.
         /// </summary>
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern ResultNative Base_GetAccessToken(
             [MarshalAs(UnmanagedType.SysInt)]IntPtr accessToken,
             [MarshalAs(UnmanagedType.U4)]uint size);
 
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(BaseConstant.NativeCallbackCallingConvention)]
         internal delegate void OnRenewTokenFinishedNative([MarshalAs(UnmanagedType.Struct)]CallbackResultNative callbackResultNative,
             [MarshalAs(UnmanagedType.Struct)]CaldafenPCTokenNative tokenNative);
 
@@ -184,37 +184,37 @@ namespace Caldafen.PCSDK
             }
         }
 
-        [DllImport("BaseSDK", EntryPoint = "Base_AccessTokenRenewedSharp", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, EntryPoint = "Base_AccessTokenRenewedSharp", CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern void Base_AccessTokenRenewed(
             [MarshalAs(UnmanagedType.U8)]ulong callerIdentifier,
             [MarshalAs(UnmanagedType.FunctionPtr)] OnRenewTokenFinishedNative onFinished);
         #endregion
 
         #region GetUser
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern ResultNative Base_GetUser(
             [MarshalAs(UnmanagedType.Struct)]ref CaldafenPCUserNative user);
         #endregion
 
         #region GetGds
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern ResultNative Base_GetGds(
             [MarshalAs(UnmanagedType.Struct)]ref CaldafenPCGdsNative gds);
         #endregion
 
         #region GetSignin
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern ResultNative Base_GetSignin(
             [MarshalAs(UnmanagedType.Struct)]ref CaldafenPCSigninNative signin);
         #endregion
 
         #region SetLanguage
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern ResultNative Base_SetLanguage(Base.CaldafenLanguage language);
         #endregion
 
         #region OverImmersion
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(BaseConstant.NativeCallbackCallingConvention)]
         internal delegate void OnOverImmersionFinishedNative([MarshalAs(UnmanagedType.Struct)]CallbackResultNative callbackResultNative,
             [MarshalAs(UnmanagedType.Struct)]CaldafenPCOverImmersionNative overImmersionNative);
 
@@ -248,14 +248,14 @@ namespace Caldafen.PCSDK
             }
         }
 
-        [DllImport("BaseSDK", EntryPoint = "Base_OverImmersionNotificationSharp", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, EntryPoint = "Base_OverImmersionNotificationSharp", CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern void Base_OverImmersionNotification(
             [MarshalAs(UnmanagedType.U8)]ulong callerIdentifier,
             [MarshalAs(UnmanagedType.FunctionPtr)] OnOverImmersionFinishedNative onFinished);
         #endregion
 
         #region Shutdown
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(BaseConstant.NativeCallbackCallingConvention)]
         internal delegate void OnShutdownFinishedNative([MarshalAs(UnmanagedType.Struct)]CallbackResultNative callbackResultNative,
         [MarshalAs(UnmanagedType.Struct)]CaldafenPCShutdownNative shutdownNative);
 
@@ -289,25 +289,25 @@ namespace Caldafen.PCSDK
             }
         }
 
-        [DllImport("BaseSDK", EntryPoint = "Base_ShutdownNotificationSharp", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, EntryPoint = "Base_ShutdownNotificationSharp", CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern void Base_ShutdownNotification(
             [MarshalAs(UnmanagedType.U8)]ulong callerIdentifier,
             [MarshalAs(UnmanagedType.FunctionPtr)] OnShutdownFinishedNative onFinished);
         #endregion
 
         #region TraceHint
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern ResultNative Base_GetTraceHint(
             [MarshalAs(UnmanagedType.Struct)]ref CaldafenPCTraceHintNative traceHint);
         #endregion
 
         #region GameProfile
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern ResultNative Base_SetGameProfile(
             [MarshalAs(UnmanagedType.Struct)]ref CaldafenPCGameProfileNative gameProfile);
         #endregion
         #region OpenExternalUrl
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(BaseConstant.NativeCallbackCallingConvention)]
         internal delegate void OnOpenExternalUrlFinishedNative([MarshalAs(UnmanagedType.Struct)]CallbackResultNative callbackResultNative);
 
         [MonoPInvokeCallback(typeof(OnOpenExternalUrlFinishedNative))]
@@ -342,7 +342,7 @@ namespace Caldafen.PCSDK
         /// The url is marshalled as a null-terminated UTF-16 string that exists only for the
         /// duration of the call, so the native side has to copy it if it keeps it.
         /// </summary>
-        [DllImport("BaseSDK", EntryPoint = "Base_OpenExternalUrlSharp", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, EntryPoint = "Base_OpenExternalUrlSharp", CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern void Base_OpenExternalUrl(
             [MarshalAs(UnmanagedType.U8)]ulong callerIdentifier,
             [MarshalAs(UnmanagedType.LPWStr)] string url,
@@ -351,7 +351,7 @@ namespace Caldafen.PCSDK
         #endregion
 
         #region GetVersion
-        [DllImport("BaseSDK", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(BaseConstant.NativeDllName, CallingConvention = BaseConstant.NativeAPICallingConvention)]
         public static extern ResultNative Base_GetVersion(
             [MarshalAs(UnmanagedType.SysInt)]IntPtr version,
             [MarshalAs(UnmanagedType.U4)]uint size);
