@@ -470,32 +470,32 @@ namespace Caldafen.PCSDK
             }
         }
 
-/// <summary>
-/// Makes the same native call and reports the same method code as Base_AccessTokenRenewed,
-/// including replacing the registered handler.
-/// </summary>
-public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
-{
-    try
-    {
-        if (onFinished != null)
+        /// <summary>
+        /// Makes the same native call and reports the same method code as Base_AccessTokenRenewed,
+        /// including replacing the registered handler.
+        /// </summary>
+        public static void Base_GetRenewToken(OnRenewTokenFinished onFinished)
         {
-            // Removal comes before construction for the same reason as in Base_AccessTokenRenewed.
-            callbackContainer.RemoveByType<OnRenewTokenFinished>();
+            try
+            {
+                if (onFinished != null)
+                {
+                    // Removal comes before construction for the same reason as in Base_AccessTokenRenewed.
+                    callbackContainer.RemoveByType<OnRenewTokenFinished>();
 
-            BaseNative.OnRenewTokenFinishedWrapper wrapper = new BaseNative.OnRenewTokenFinishedWrapper(onFinished);
-            BaseNative.Base_AccessTokenRenewed(wrapper.CallerIdentifier, BaseNative.OnRenewTokenFinishedNativeDelegate);
+                    BaseNative.OnRenewTokenFinishedWrapper wrapper = new BaseNative.OnRenewTokenFinishedWrapper(onFinished);
+                    BaseNative.Base_AccessTokenRenewed(wrapper.CallerIdentifier, BaseNative.OnRenewTokenFinishedNativeDelegate);
+                }
+                else
+                {
+                    BaseNative.Base_AccessTokenRenewed(0, null);
+                }
+            }
+            catch (Exception ex)
+            {
+                onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.ACCESS_TOKEN_RENEWED), ex.Message), default);
+            }
         }
-        else
-        {
-            BaseNative.Base_AccessTokenRenewed(0, null);
-        }
-    }
-    catch (Exception ex)
-    {
-        onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(BaseConstant.ManagedDllName, Convert.ToUInt32(BaseSDKMethod.ACCESS_TOKEN_RENEWED), ex.Message), default);
-    }
-}
 
         /// <summary>
         /// user is overwritten from the native struct whatever the result code, so check the Result

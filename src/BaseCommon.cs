@@ -5,8 +5,6 @@ namespace Caldafen.PCSDK
 {
     internal static class BaseCommon
     {
-        private static int counter = 0;
-
         /// <summary>
         /// Any exception from task is stored in callbackResult.result.exceptionMessage and not
         /// rethrown. The other fields keep whatever they held.

@@ -77,9 +77,7 @@ namespace Caldafen.PCSDK
                     return string.Empty;
                 }
 
-                IntPtr ptr = Is64BitPtr() ? new IntPtr(nativePtr.ToInt64()) : new IntPtr(nativePtr.ToInt32());
-
-                return isUni ? Marshal.PtrToStringUni(ptr) : Marshal.PtrToStringAnsi(ptr);
+                return isUni ? Marshal.PtrToStringUni(nativePtr) : Marshal.PtrToStringAnsi(nativePtr);
             }
             catch (Exception e)
             {
@@ -93,14 +91,14 @@ namespace Caldafen.PCSDK
         /// </summary>
         public static R NativePtrToManagedStr<R>(ref string managedStr, Func<IntPtr, uint, R> nativeAPIWrapper, uint size, bool isUni = true)
         {
-            IntPtr scenarioPtr = Marshal.AllocHGlobal((int)(isUni ? size * 2 : size));
+            IntPtr bufferPtr = Marshal.AllocHGlobal((int)(isUni ? size * 2 : size));
             // The native call is expected to write a terminated string into the buffer, which is
             // read back before it is freed.
-            R ret = nativeAPIWrapper(scenarioPtr, size);
+            R ret = nativeAPIWrapper(bufferPtr, size);
             managedStr = isUni
-                ? Marshal.PtrToStringUni(scenarioPtr)
-                : Marshal.PtrToStringAnsi(scenarioPtr);
-            Marshal.FreeHGlobal(scenarioPtr);
+                ? Marshal.PtrToStringUni(bufferPtr)
+                : Marshal.PtrToStringAnsi(bufferPtr);
+            Marshal.FreeHGlobal(bufferPtr);
 
             return ret;
         }

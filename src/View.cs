@@ -20,10 +20,7 @@ namespace Caldafen.PCSDK
         {
             return ViewInternalImpl.View_UnInitialize();
         }
-        
-        
-        
-        
+
         /// <summary>
         /// 특정 화면의 웹뷰를 자동 노출합니다.
         /// </summary>
@@ -205,7 +202,7 @@ days={days}]";
             UPDATE_81PLUG_FEED_ERROR = 28,
             
             /// <summary>
-            /// MANAGED_EXCEPTION is presumably the code for errors built on the managed side when a
+            /// MANAGED_EXCEPTION is the code for errors built on the managed side when a
             /// call throws.
             /// </summary>
             PCSDK_DLL_NOT_FOUND = 251,

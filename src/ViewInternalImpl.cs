@@ -74,7 +74,7 @@ namespace Caldafen.PCSDK
                 // is not left hanging. Without a callback the error is dropped.
                 if (onFinished != null)
                 {
-                    onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(ViewConstant.ManagedDllName,
+                    onFinished.Invoke(BaseUtil.CreateManagedCallbackResult(ViewConstant.ManagedDllName,
                         Convert.ToUInt32(View.ViewSDKMethod.AUTO_POPUP), e.Message));
                 }
             }
@@ -103,7 +103,7 @@ namespace Caldafen.PCSDK
             {
                 if (onFinished != null)
                 {
-                    onFinished?.Invoke(BaseUtil.CreateManagedCallbackResult(ViewConstant.ManagedDllName,
+                    onFinished.Invoke(BaseUtil.CreateManagedCallbackResult(ViewConstant.ManagedDllName,
                         Convert.ToUInt32(View.ViewSDKMethod.MANUAL_POPUP), e.Message));
                 }
             }
@@ -174,8 +174,7 @@ namespace Caldafen.PCSDK
         {
             try
             {
-                ViewNative.CaldafenPCPopupDisallowedNative popupDisallowedNative = default;
-                popupDisallowedNative = popupDisallowedNative.ToNativeStruct(popupDisallowed);
+                ViewNative.CaldafenPCPopupDisallowedNative popupDisallowedNative = new ViewNative.CaldafenPCPopupDisallowedNative().ToNativeStruct(popupDisallowed);
                 if (onFinished != null)
                 {
                     ViewNative.OnSetPopupDisallowedFinishedWrapper callbackObject =

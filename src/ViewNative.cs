@@ -61,12 +61,7 @@ namespace Caldafen.PCSDK
         /// </summary>
         [DllImport(ViewConstant.NativeDllName, CallingConvention = ViewConstant.NativeAPICallingConvention)]
         public static extern BaseNative.ResultNative View_GetVersion(System.IntPtr version, [MarshalAs(UnmanagedType.U4)] uint size);
-        
-        
-        
-        
-        
-        
+
         /// <summary>
         /// These wrappers only bind a delegate type to the shared callback registry; everything
         /// else comes from the base class.
